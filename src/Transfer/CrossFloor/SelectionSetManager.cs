@@ -198,7 +198,7 @@ namespace Transfer.CrossFloor
             {
                 // A new file is given an XML declaration and a root holding only this drawing.
                 XmlNode declNode = xmlDoc.CreateNode(XmlNodeType.XmlDeclaration, "", "");
-                declNode.InnerText += "version = \"1.0\" encoding=\"UTF-8\"";
+                declNode.InnerText = "version = \"1.0\" encoding=\"UTF-8\"";
                 xmlDoc.AppendChild(declNode);
 
                 XmlElement rootNode = xmlDoc.CreateElement("", "Selection", "");

@@ -130,7 +130,7 @@ namespace Transfer.SingleFloor
 
         public SelectionSet(string setName, List<ElementId> elementsIdList, List<ComponentType> theTypeList)
         {
-            setName = "";
+            this.setName = "";
             selectedElementIdList = new List<ElementId>();
             typeSelectedStateList = new List<TypeSelectedState>();
             this.setName = setName;
