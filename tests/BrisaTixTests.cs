@@ -118,10 +118,11 @@ namespace Tests {
 
         [Fact]
         public void LigneDeCommande_SansCles_ProposeDeConnecterLeCompte() {
-            using (Repondre(f => f is FenetreEnvoi && Trouver<Label>(f, "Connecte d'abord ton compte BrisaTix.") != null && Cliquer(f, "Connecter mon compte")))
+            bool connexion = false;
+            using (Repondre(f => f is FenetreEnvoi && Trouver<Label>(f, "Connecte d'abord ton compte BrisaTix.") != null && Cliquer(f, "Connecter mon compte"),
+                            f => { connexion = f is FenetreAccueil && Trouver<Bouton>(f, "Connecter") != null; f.Close(); return true; }))
                 Lancer(fichier);
-            var accueil = Application.OpenForms.OfType<FenetreAccueil>().Single();
-            Assert.NotNull(Trouver<Bouton>(accueil, "Connecter"));
+            Assert.True(connexion);
         }
 
         [Fact]

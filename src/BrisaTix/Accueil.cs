@@ -243,7 +243,7 @@ namespace BrisaTix {
                     c.SetBounds(20, 170, 420, 40);
                     // Opens the home window and closes this one; the file is not resent after
                     // connecting.
-                    c.Click += (s2, e2) => { new FenetreAccueil().Show(); Close(); };
+                    c.Click += (s2, e2) => { var a = new FenetreAccueil(); a.FormClosed += (s3, e3) => Close(); a.Show(); Hide(); };
                     corps.Controls.Add(c);
                     Echelle();
                 } else {
