@@ -241,8 +241,8 @@ namespace BrisaTix {
                     etat.Text = "Connecte d'abord ton compte BrisaTix.";
                     var c = new Bouton("Connecter mon compte", true);
                     c.SetBounds(20, 170, 420, 40);
-                    // Opens the home window and closes this one; the file is not resent after
-                    // connecting.
+                    // Opens the home window and hides this one, which closes with it; the file is
+                    // not resent after connecting.
                     c.Click += (s2, e2) => { var a = new FenetreAccueil(); a.FormClosed += (s3, e3) => Close(); a.Show(); Hide(); };
                     corps.Controls.Add(c);
                     Echelle();
