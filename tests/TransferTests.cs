@@ -77,6 +77,12 @@ namespace Tests {
             Assert.Equal(new[] { "18 13 0", "87 68 0" }, Places(doc, "柱"));
             Assert.Equal(new[] { "12 4 0" }, Places(doc, "家具"));
             Assert.Contains("<Set Name=\"框选转图族\">", File.ReadAllText(Path.Combine(dossier, "model_Set.xml")));
+
+            // Murs cibles à 60° : le repère cible reste orthonormé, l'axe Y n'est pas raccourci.
+            File.WriteAllText(modele, File.ReadAllText(modele).Replace("</Model>", "<Element Type='Autodesk.Revit.DB.Wall' Id='90' Category='-2000011' CategoryName='墙' Curve='195 0 0;230 0 0' />" +
+                "<Element Type='Autodesk.Revit.DB.Wall' Id='91' Category='-2000011' CategoryName='墙' Curve='200 0 0;210 17.320508 0' /></Model>"));
+            Executer("10 10 0\n11 0 5\n90 210 0\n91 205 8.660254\n\n", Valider("家具", "按墙体"));
+            Assert.Contains("218 13 0", Places(new Document(modele), "柱"));
         }
 
         [Fact]

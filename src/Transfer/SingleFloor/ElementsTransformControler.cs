@@ -610,10 +610,10 @@ namespace Transfer.SingleFloor
             XYZ currentN = (currentAxis - intersectionPoint).Normalize();
             XYZ currentV = (currentY - intersectionPoint).Normalize();
 
-            // Crossing the first axis with the second picked direction gives the normal, and
-            // crossing back gives a second axis perpendicular to the first, as in the point-based
-            // method.
-            XYZ currentZ = currentN.CrossProduct(currentV);
+            // Crossing the first axis with the second picked direction gives the normal, made unit
+            // length since walls that are not at right angles give a shorter one, and crossing back
+            // gives a unit second axis perpendicular to the first, as in the point-based method.
+            XYZ currentZ = currentN.CrossProduct(currentV).Normalize();
             XYZ newV = currentZ.CrossProduct(currentN);//因为此时输入顺序反了所以叉积顺序反了
 
             transform.Origin = intersectionPoint;
