@@ -147,7 +147,7 @@ namespace Transfer.CrossFloor
         }
 
         // 将选择集数据写入xml文件
-        public void WriteInfoToFile()
+        public bool WriteInfoToFile()
         {
             XmlDocument xmlDoc = new XmlDocument();
             XmlElement viewNode = null;
@@ -159,12 +159,12 @@ namespace Transfer.CrossFloor
                 }
                 catch (Exception)
                 {
-                    return;
+                    return false;
                 }
                 XmlElement rootNode = xmlDoc.SelectSingleNode("Selection") as XmlElement;
                 if (rootNode == null)
                 {
-                    return;
+                    return false;
                 }
                 // Only this drawing's entry for the active view is removed; other drawings and
                 // views already in the file are kept.
@@ -223,7 +223,7 @@ namespace Transfer.CrossFloor
                 if (File.Exists(m_SaveFileName))
                 {
                     // The hidden attribute is cleared before saving and set again after; if saving
-                    // fails, the error is swallowed and the file may be left visible.
+                    // fails, false is returned and the file may be left visible.
                     System.IO.File.SetAttributes(m_SaveFileName, FileAttributes.Normal);
                 }
                 xmlDoc.Save(m_SaveFileName);
@@ -232,7 +232,9 @@ namespace Transfer.CrossFloor
             catch (Exception e)
             {
                 string s = e.Message;
+                return false;
             }
+            return true;
         }
     }
 }

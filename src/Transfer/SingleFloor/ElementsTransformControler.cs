@@ -239,7 +239,8 @@ namespace Transfer.SingleFloor
                     return Result.Cancelled;
                 }
             }
-            m_Manager.WriteInfoToFile();
+            if (!m_Manager.WriteInfoToFile())
+                MessageBox.Show("选择集未能保存到文件。", "提示");
             List<Element> selectedElements = transformType.SelectElements();
             m_ComponentTypes = transformType.SelectedTypeList();
             bool byWall = transformType.IsByWall();

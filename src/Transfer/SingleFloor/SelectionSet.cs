@@ -405,7 +405,7 @@ namespace Transfer.SingleFloor
         /// <summary>
         /// 将选择集向配置文件中写入
         /// </summary>
-        public void WriteInfoToFile()
+        public bool WriteInfoToFile()
         {
             XmlDocument xmlDoc = new XmlDocument();
             XmlElement viewNode = null;
@@ -418,15 +418,15 @@ namespace Transfer.SingleFloor
                 catch (System.Exception)
                 {
                     // If the existing file cannot be read, nothing is written, so the sets of
-                    // other documents and views in it are not overwritten.
-                    return;
+                    // other documents and views in it are not overwritten, and false is returned.
+                    return false;
                 }
                 XmlElement setsNode = xmlDoc.SelectSingleNode("SelectionSets") as XmlElement;
                 if (setsNode == null)
                 {
                     // The same applies to a file that has no SelectionSets root: it is left as it
                     // is.
-                    return;
+                    return false;
                 }
                 foreach (XmlNode node in setsNode.ChildNodes)
                 {
@@ -504,7 +504,9 @@ namespace Transfer.SingleFloor
             catch (System.Exception ex)
             {
                 string maessage = ex.Message;
+                return false;
             }
+            return true;
         }
 
     }
