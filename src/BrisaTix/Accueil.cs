@@ -11,11 +11,14 @@ namespace BrisaTix {
 
         /// <summary>
         /// Rebuilds the whole view from scratch; every state change (keys saved, keys forgotten,
-        /// context menu toggled) calls this again instead of patching controls. Saved keys decide
-        /// which view appears.
+        /// context menu toggled) calls this again instead of patching controls, and disposes the
+        /// old view's controls. Saved keys decide which view appears.
         /// </summary>
         void Construire() {
+            var anciens = new Control[corps.Controls.Count];
+            corps.Controls.CopyTo(anciens, 0);
             corps.Controls.Clear();
+            foreach (var c in anciens) c.Dispose();
             if (Config.LireCles() == null) VueConnexion();
             else VueEnvoi();
         }
@@ -113,7 +116,7 @@ namespace BrisaTix {
                 }
                 // Flèche dans un cercle doré.
                 float cx = depot.Width / 2f, cy = 62f * k, rayon = 26f * k;
-                g.FillEllipse(new SolidBrush(Couleurs.Or), cx - rayon, cy - rayon, 2 * rayon, 2 * rayon);
+                using (var or = new SolidBrush(Couleurs.Or)) g.FillEllipse(or, cx - rayon, cy - rayon, 2 * rayon, 2 * rayon);
                 using (var p = new Pen(Color.FromArgb(26, 20, 5), 2.6f * k)) {
                     p.StartCap = System.Drawing.Drawing2D.LineCap.Round;
                     p.EndCap = System.Drawing.Drawing2D.LineCap.Round;
@@ -122,11 +125,13 @@ namespace BrisaTix {
                     g.DrawLine(p, cx + 8f * k, cy - 2f * k, cx, cy - 10f * k);
                     g.DrawLine(p, cx - 10f * k, cy + 13f * k, cx + 10f * k, cy + 13f * k);
                 }
-                var centre = new StringFormat(); centre.Alignment = StringAlignment.Center;
-                using (var f = new Font("Segoe UI", 11.5f, FontStyle.Bold))
-                    g.DrawString("Choisis ou glisse un fichier", f, new SolidBrush(Couleurs.Texte), cx, 100f * k, centre);
-                using (var f = new Font("Segoe UI", 9f))
-                    g.DrawString("Il sera envoyé sur BrisaTix", f, new SolidBrush(Couleurs.Doux), cx, 128f * k, centre);
+                using (var centre = new StringFormat()) {
+                    centre.Alignment = StringAlignment.Center;
+                    using (var f = new Font("Segoe UI", 11.5f, FontStyle.Bold)) using (var b = new SolidBrush(Couleurs.Texte))
+                        g.DrawString("Choisis ou glisse un fichier", f, b, cx, 100f * k, centre);
+                    using (var f = new Font("Segoe UI", 9f)) using (var b = new SolidBrush(Couleurs.Doux))
+                        g.DrawString("Il sera envoyé sur BrisaTix", f, b, cx, 128f * k, centre);
+                }
             };
             depot.DragEnter += (s, e) => {
                 // Only file drops are accepted; other dragged data leaves the effect at None, so
