@@ -109,7 +109,7 @@ namespace BrisaTix {
                 // Inset by 1 and shrunk by 3 so the 2-pixel dashed border is not clipped at the
                 // right and bottom edges.
                 var r = new Rectangle(1, 1, depot.Width - 3, depot.Height - 3);
-                if (survol) using (var f = new SolidBrush(Color.FromArgb(20, 245, 185, 66))) g.FillRectangle(f, r);
+                if (survol) using (var f = new SolidBrush(Color.FromArgb(20, Couleurs.Or))) g.FillRectangle(f, r);
                 using (var pen = new Pen(survol ? Couleurs.Or : Couleurs.Ligne, 2f * k)) {
                     pen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dash;
                     g.DrawRectangle(pen, r);
