@@ -393,7 +393,7 @@ namespace Transfer.SingleFloor
             {
                 for (int i = 0; i < selectedElements.Count; i++)
                 {
-                    Element element = selectedElements[i] as Element;
+                    Element element = selectedElements[i];
                     // Only elements whose type name and category name match a component type the
                     // user chose are grouped; the rest are ignored.
                     if (!IfCurrentCategory(element)) { continue; }
@@ -706,7 +706,7 @@ namespace Transfer.SingleFloor
                 IList<Reference> pickReference = m_CommandData.Application.ActiveUIDocument.Selection.PickObjects(Autodesk.Revit.UI.Selection.ObjectType.Element);
                 for (int i = 0; i < pickReference.Count; i++)
                 {
-                    Element element = document.GetElement(pickReference[i]) as Element;
+                    Element element = document.GetElement(pickReference[i]);
                     // Tags and the special category are accepted before the group and floor
                     // checks, so they are never excluded by them.
                     if (element.GetType() == typeof(Autodesk.Revit.DB.Architecture.RoomTag) || element.GetType() == typeof(Autodesk.Revit.DB.Mechanical.SpaceTag) || element.GetType() == typeof(Autodesk.Revit.DB.AreaTag) || element.GetType() == typeof(Autodesk.Revit.DB.IndependentTag))
