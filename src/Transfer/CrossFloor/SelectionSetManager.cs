@@ -229,9 +229,8 @@ namespace Transfer.CrossFloor
                 xmlDoc.Save(m_SaveFileName);
                 System.IO.File.SetAttributes(m_SaveFileName, FileAttributes.Hidden);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                string s = e.Message;
                 return false;
             }
             return true;

@@ -501,9 +501,8 @@ namespace Transfer.SingleFloor
                 // project file.
                 System.IO.File.SetAttributes(setFilePathName, System.IO.FileAttributes.Hidden);
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
-                string maessage = ex.Message;
                 return false;
             }
             return true;
