@@ -57,9 +57,6 @@ namespace Transfer.CrossFloor
         /// </summary>
         public SelectionSet(SelectionSet other)
         {
-            m_SetName = "";
-            m_SelectedElementIdList = new List<ElementId>();
-            m_TypeSelectedStateList = new List<TypeSelectedState>();
             m_SetName = other.m_SetName;
             m_SelectedElementIdList = other.m_SelectedElementIdList;
             m_TypeSelectedStateList = other.m_TypeSelectedStateList;
@@ -67,8 +64,6 @@ namespace Transfer.CrossFloor
 
         public SelectionSet(string setName, List<ElementId> elementsIdList, List<ComponentType> theTypeList)
         {
-            m_SetName = "";
-            m_SelectedElementIdList = new List<ElementId>();
             m_TypeSelectedStateList = new List<TypeSelectedState>();
             m_SetName = setName;
             // The caller's list is kept, not copied. Every type passed in starts ticked.

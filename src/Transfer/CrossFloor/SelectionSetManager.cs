@@ -26,9 +26,6 @@ namespace Transfer.CrossFloor
         /// </summary>
         public SelectionSetManager(SelectionSetManager other)
         {
-            m_SelectionSetList = new List<SelectionSet>();
-            m_DocumentPathName = "";
-            m_SaveFileName = "";
             m_SelectionSetList = other.m_SelectionSetList;
             m_DocumentPathName = other.m_DocumentPathName;
             m_ActiveViewId = other.m_ActiveViewId;

@@ -118,9 +118,6 @@ namespace Transfer.SingleFloor
         /// <param name="other"></param>
         public SelectionSet(SelectionSet other)
         {
-            setName = "";
-            selectedElementIdList = new List<ElementId>();
-            typeSelectedStateList = new List<TypeSelectedState>();
             // The new set refers to the same two lists as the other set, not to copies, so a
             // change to one list shows in both sets.
             setName = other.setName;
@@ -130,8 +127,6 @@ namespace Transfer.SingleFloor
 
         public SelectionSet(string setName, List<ElementId> elementsIdList, List<ComponentType> theTypeList)
         {
-            this.setName = "";
-            selectedElementIdList = new List<ElementId>();
             typeSelectedStateList = new List<TypeSelectedState>();
             this.setName = setName;
             selectedElementIdList = elementsIdList;
@@ -265,9 +260,6 @@ namespace Transfer.SingleFloor
 
         public SelectionSetManager(SelectionSetManager other)
         {
-            selectionSetList = new List<SelectionSet>();
-            filePathName = "";
-            setFilePathName = "";
             // The set list is shared with the other manager rather than copied.
             selectionSetList = other.selectionSetList;
             filePathName = other.filePathName;
